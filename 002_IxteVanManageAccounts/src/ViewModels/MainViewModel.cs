@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using IxteVan.ManageAccounts.Models;
 using IxteVan.ManageAccounts.Services;
 using IxteVan.ManageAccounts.Utilities;

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace IxteVan.ManageAccounts;
+
+public partial class App : Application
+{
+}
