@@ -7,6 +7,9 @@ using System.Windows.Threading;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using IxteVan.Installer.ViewModels;
 
+// Burn's managed host creates the class that this attribute names.
+[assembly: BootstrapperApplication(typeof(IxteVan.Installer.WhitelistBootstrapper))]
+
 namespace IxteVan.Installer
 {
     /// <summary>

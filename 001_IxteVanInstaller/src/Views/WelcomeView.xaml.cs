@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace IxteVan.Installer.Views
+{
+    public partial class WelcomeView : UserControl
+    {
+        public WelcomeView()
+        {
+            InitializeComponent();
+        }
+    }
+}
