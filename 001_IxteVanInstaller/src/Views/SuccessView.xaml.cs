@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace IxteVan.Installer.Views
@@ -8,5 +9,7 @@ namespace IxteVan.Installer.Views
         {
             InitializeComponent();
         }
+
+        private void OnFinishClick(object sender, RoutedEventArgs e) => App.Bootstrapper!.Finish();
     }
 }

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using IxteVan.Installer.ViewModels;
 
 namespace IxteVan.Installer.Views
 {
@@ -7,6 +8,7 @@ namespace IxteVan.Installer.Views
         public WelcomeView()
         {
             InitializeComponent();
+            DataContext = new WelcomeViewModel();
         }
     }
 }
