@@ -46,12 +46,13 @@ public class MainViewModel : ObservableObject
         // The service call blocks the UI thread, so this interim text may never be drawn before it
         // is replaced.
         Status = $"Protecting {account.DisplayName}…";
-        Status = _service.Protect(account.Sid!)
+        var result = _service.Protect(account.Sid!)
             ? $"Protected {account.DisplayName}."
             : $"Failed to protect {account.DisplayName}. See watchdog.log.";
         // Reloads from the registry rather than flipping IsProtected, so the list shows what the
-        // helper actually wrote.
+        // helper actually wrote; the result replaces the summary that Load writes.
         Load();
+        Status = result;
     }
 
     private void OnUnprotect(object? parameter)
@@ -62,10 +63,11 @@ public class MainViewModel : ObservableObject
         }
 
         Status = $"Removing protection from {account.DisplayName}…";
-        Status = _service.Unprotect(account.Sid!)
+        var result = _service.Unprotect(account.Sid!)
             ? $"Removed protection from {account.DisplayName}."
             : $"Failed to remove {account.DisplayName}. See watchdog.log.";
         Load();
+        Status = result;
     }
 
     /// <summary>
