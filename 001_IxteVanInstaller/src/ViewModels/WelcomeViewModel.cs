@@ -64,7 +64,9 @@ namespace IxteVan.Installer.ViewModels
         private void ReadBrowsers()
         {
             Browsers = BrowserDetector.GetRunningBrowsers();
-            AreBrowsersRunning = BrowserDetector.AreBrowsersRunning();
+            // What BrowserDetector.AreBrowsersRunning() answers, read from this list rather than a
+            // second scan, so the list and the flag always agree.
+            AreBrowsersRunning = Browsers.Count > 0;
         }
     }
 
