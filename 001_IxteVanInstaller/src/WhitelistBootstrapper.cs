@@ -44,8 +44,8 @@ namespace IxteVan.Installer
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                 "IxteVan", "Logs", "BootstrapperDebug.log");
 
-            // The catch below writes to the same log, so a failure creating the directory or
-            // appending here surfaces as a second exception inside the catch.
+            // The catch below writes to the same log; a failure creating the directory or
+            // appending here fails again there, so those writes are guarded.
             try
             {
                 // Ensure directory exists
@@ -140,15 +140,22 @@ namespace IxteVan.Installer
             }
             catch (Exception ex)
             {
-                File.AppendAllText(debugLog, $"[{DateTime.Now}] EXCEPTION: {ex.GetType().Name}\n");
-                File.AppendAllText(debugLog, $"Message: {ex.Message}\n");
-                File.AppendAllText(debugLog, $"StackTrace:\n{ex.StackTrace}\n");
-
-                // Try to get inner exception
-                if (ex.InnerException != null)
+                try
                 {
-                    File.AppendAllText(debugLog, $"InnerException: {ex.InnerException.Message}\n");
-                    File.AppendAllText(debugLog, $"InnerStackTrace:\n{ex.InnerException.StackTrace}\n");
+                    File.AppendAllText(debugLog, $"[{DateTime.Now}] EXCEPTION: {ex.GetType().Name}\n");
+                    File.AppendAllText(debugLog, $"Message: {ex.Message}\n");
+                    File.AppendAllText(debugLog, $"StackTrace:\n{ex.StackTrace}\n");
+
+                    // Try to get inner exception
+                    if (ex.InnerException != null)
+                    {
+                        File.AppendAllText(debugLog, $"InnerException: {ex.InnerException.Message}\n");
+                        File.AppendAllText(debugLog, $"InnerStackTrace:\n{ex.InnerException.StackTrace}\n");
+                    }
+                }
+                catch (Exception)
+                {
+                    // The log may be what failed; the error is still shown and the engine still quits.
                 }
 
                 // Show error
