@@ -90,7 +90,8 @@ namespace IxteVan.Installer
                     // Create a minimal window (hidden) for Dispatcher.Run()
                     _mainWindow = new MainWindow();
                     // The hidden window still matters: OnPlanComplete takes its handle as the
-                    // Apply parent, and closing it quits the engine.
+                    // Apply parent, and closing it quits the engine. The user can't close it, so
+                    // each path that quits the uninstall also shuts down the dispatcher.
                     _mainWindow.DataContext = _mainViewModel;
                     _mainWindow.Closed += OnMainWindowClosed;
                     _mainWindow.Visibility = Visibility.Hidden;  // Keep hidden
@@ -220,6 +221,10 @@ namespace IxteVan.Installer
                     // Error handling
                     ShowError("Detection failed. Please try again.");
                     Engine.Quit(1);
+                    if (Command.Action == LaunchAction.Uninstall)
+                    {
+                        _dispatcher!.InvokeShutdown();
+                    }
                 }
             });
         }
@@ -303,6 +308,10 @@ namespace IxteVan.Installer
                 {
                     ShowError("Installation planning failed. Please try again.");
                     Engine.Quit(1);
+                    if (Command.Action == LaunchAction.Uninstall)
+                    {
+                        _dispatcher!.InvokeShutdown();
+                    }
                 });
             }
         }
@@ -355,6 +364,7 @@ namespace IxteVan.Installer
                             MessageBoxButton.OK,
                             MessageBoxImage.Information);
                         Engine.Quit(0);
+                        _dispatcher!.InvokeShutdown();
                         return;
                     }
 
@@ -366,6 +376,10 @@ namespace IxteVan.Installer
                     string operation = Command.Action == LaunchAction.Uninstall ? "Uninstallation" : "Installation";
                     ShowError($"{operation} failed. Please try again or contact support.");
                     Engine.Quit(1);
+                    if (Command.Action == LaunchAction.Uninstall)
+                    {
+                        _dispatcher!.InvokeShutdown();
+                    }
                 }
             });
         }
@@ -378,6 +392,7 @@ namespace IxteVan.Installer
             _dispatcher!.Invoke(() =>
             {
                 Engine.Quit(0);
+                _dispatcher!.InvokeShutdown();
             });
         }
 
