@@ -16,7 +16,6 @@ namespace IxteVan.Installer.ViewModels
     public class WelcomeViewModel : ObservableObject
     {
         private List<BrowserInfo> _browsers = new();
-        private bool _areBrowsersRunning;
 
         public WelcomeViewModel()
         {
@@ -31,14 +30,20 @@ namespace IxteVan.Installer.ViewModels
         public List<BrowserInfo> Browsers
         {
             get => _browsers;
-            private set => SetProperty(ref _browsers, value);
+            private set
+            {
+                if (SetProperty(ref _browsers, value))
+                {
+                    OnPropertyChanged(nameof(AreBrowsersRunning));
+                }
+            }
         }
 
-        public bool AreBrowsersRunning
-        {
-            get => _areBrowsersRunning;
-            private set => SetProperty(ref _areBrowsersRunning, value);
-        }
+        /// <summary>
+        /// What BrowserDetector.AreBrowsersRunning() answers, read from the list rather than a
+        /// second scan, so the list and the flag always agree.
+        /// </summary>
+        public bool AreBrowsersRunning => Browsers.Count > 0;
 
         public ICommand InstallCommand { get; }
 
@@ -64,9 +69,6 @@ namespace IxteVan.Installer.ViewModels
         private void ReadBrowsers()
         {
             Browsers = BrowserDetector.GetRunningBrowsers();
-            // What BrowserDetector.AreBrowsersRunning() answers, read from this list rather than a
-            // second scan, so the list and the flag always agree.
-            AreBrowsersRunning = Browsers.Count > 0;
         }
     }
 
