@@ -59,7 +59,7 @@ namespace IxteVan.Installer
                 File.AppendAllText(debugLog, $"[{DateTime.Now}] Creating App instance...\n");
                 // The App instance must exist before MainWindow is built so that XAML resources
                 // and the static App properties below resolve.
-                var app = new Installer.App();
+                new App();
                 File.AppendAllText(debugLog, $"[{DateTime.Now}] App instance created successfully\n");
 
                 // Get current dispatcher (WPF creates one automatically)
@@ -70,8 +70,8 @@ namespace IxteVan.Installer
                 _mainViewModel = new MainViewModel();
                 // Both statics must be assigned before any window is created, because XAML
                 // bindings and the welcome screen read them.
-                global::IxteVan.Installer.App.MainViewModel = _mainViewModel;  // Store in App for XAML access
-                global::IxteVan.Installer.App.Bootstrapper = this;  // Store bootstrapper for account selection
+                App.MainViewModel = _mainViewModel;  // Store in App for XAML access
+                App.Bootstrapper = this;  // Store bootstrapper for account selection
 
                 // Subscribe to bootstrapper events
                 File.AppendAllText(debugLog, $"[{DateTime.Now}] Attaching engine events...\n");
@@ -260,14 +260,11 @@ namespace IxteVan.Installer
             {
                 _installationStartedByUser = true;
 
-                // Get the launch action
-                var action = Command.Action;
-
                 // Navigate to progress before planning
                 _mainViewModel!.NavigateToProgress();
 
                 // Invoke Plan (with the selected account SIDs if any)
-                Engine.Plan(action);
+                Engine.Plan(Command.Action);
             });
         }
 

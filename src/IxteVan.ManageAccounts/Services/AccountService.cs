@@ -200,12 +200,11 @@ public class AccountService
         if (NetLocalGroupGetMembers(null, GetAdministratorsGroupName(), 0, out buffer, -1, out var entriesRead, out _, ref resume) == 0 &&
             buffer != IntPtr.Zero)
         {
-            var info = buffer;
             var size = Marshal.SizeOf(typeof(LOCALGROUP_MEMBERS_INFO_0));
             for (var i = 0; i < entriesRead; i++)
             {
                 // Entries sit back to back in the buffer, each one struct size apart.
-                var member = Marshal.PtrToStructure<LOCALGROUP_MEMBERS_INFO_0>(new IntPtr(info.ToInt64() + (long)i * size));
+                var member = Marshal.PtrToStructure<LOCALGROUP_MEMBERS_INFO_0>(new IntPtr(buffer.ToInt64() + (long)i * size));
                 if (member.lgrmi0_sid == IntPtr.Zero)
                 {
                     continue;
