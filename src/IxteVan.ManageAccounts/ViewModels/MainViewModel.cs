@@ -82,7 +82,7 @@ public class MainViewModel : ObservableObject
             Accounts.Add(account);
         }
 
-        var managed = 0;
+        var standardCount = 0;
         var protectedCount = 0;
         foreach (var account in Accounts)
         {
@@ -93,13 +93,13 @@ public class MainViewModel : ObservableObject
                 continue;
             }
 
-            managed++;
+            standardCount++;
             if (account.IsProtected)
             {
                 protectedCount++;
             }
         }
 
-        Status = $"{protectedCount} of {managed} standard accounts protected.";
+        Status = $"{protectedCount} of {standardCount} standard accounts protected.";
     }
 }
